@@ -1,5 +1,12 @@
 namespace ObnoTec.Framework
 {
+	/// <summary>
+	/// A window the host shows through IShow.
+	/// </summary>
+	public interface IWindow
+	{
+	}
+
 	public interface IWindow<T> : IWindow, IScreen
 	{
 		/// <summary>

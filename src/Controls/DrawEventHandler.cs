@@ -1,0 +1,7 @@
+namespace ObnoTec.Controls
+{
+	/// <summary>
+	/// Raised for graph drawing (press, drag and release) events.
+	/// </summary>
+	public delegate void DrawEventHandler(object sender, DrawEventArgs e);
+}
