@@ -1,4 +1,4 @@
-// Stands in for SlimDX: a Direct3D 9 device that keeps its state and draws nothing.
+// Stands in for SlimDX: a Direct3D 9 device that draws nothing.
 using System;
 
 namespace SlimDX.Direct3D9
@@ -6,6 +6,16 @@ namespace SlimDX.Direct3D9
 	public class Device : ComObject
 	{
 		public Device(Direct3D direct3D, int adapter, DeviceType deviceType, IntPtr controlHandle, CreateFlags createFlags, params PresentParameters[] presentParameters)
+		{
+		}
+
+		public VertexDeclaration VertexDeclaration { get; set; }
+
+		public void SetRenderState(RenderState state, bool value)
+		{
+		}
+
+		public void SetRenderState<T>(RenderState state, T value) where T : struct
 		{
 		}
 
@@ -18,6 +28,14 @@ namespace SlimDX.Direct3D9
 		}
 
 		public void BeginScene()
+		{
+		}
+
+		public void SetStreamSource(int stream, VertexBuffer streamData, int offsetInBytes, int stride)
+		{
+		}
+
+		public void DrawPrimitives(PrimitiveType primitiveType, int startIndex, int primitiveCount)
 		{
 		}
 

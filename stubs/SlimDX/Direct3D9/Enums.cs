@@ -23,7 +23,7 @@ namespace SlimDX.Direct3D9
 
 	public enum Format
 	{
-		A8R8G8B8 = 21
+		X8R8G8B8 = 22
 	}
 
 	public enum MultisampleType
@@ -35,5 +35,73 @@ namespace SlimDX.Direct3D9
 	public enum ClearFlags
 	{
 		Target = 1
+	}
+
+	[Flags]
+	public enum Usage
+	{
+		WriteOnly = 0x08,
+		Dynamic = 0x200
+	}
+
+	[Flags]
+	public enum VertexFormat
+	{
+		None = 0
+	}
+
+	public enum Pool
+	{
+		Default = 0
+	}
+
+	[Flags]
+	public enum LockFlags
+	{
+		None = 0,
+		Discard = 0x2000
+	}
+
+	public enum DeclarationType
+	{
+		Float4 = 3,
+		Color = 4,
+		Unused = 17
+	}
+
+	public enum DeclarationMethod
+	{
+		Default = 0
+	}
+
+	public enum DeclarationUsage
+	{
+		Position = 0,
+		PositionTransformed = 9,
+		Color = 10
+	}
+
+	public enum PrimitiveType
+	{
+		TriangleList = 4
+	}
+
+	public enum RenderState
+	{
+		CullMode = 22,
+		AlphaBlendEnable = 27,
+		SourceBlend = 19,
+		DestinationBlend = 20
+	}
+
+	public enum Blend
+	{
+		SourceAlpha = 5,
+		InverseSourceAlpha = 6
+	}
+
+	public enum Cull
+	{
+		None = 1
 	}
 }
