@@ -222,8 +222,8 @@ class GdiContext : IDisposable
 
         if (emgFilled)
         {
-            // The queued action keeps this path. New paths are started below, so later segments
-            // don't alter it.
+            // The queued action owns this path and disposes it after its one run. New paths are
+            // started below, so later segments don't alter it.
             var fill = emgFill;
             // Closes the fill down to the fill height under the last point.
             emgFill.AddLine(emgLastX, emgLastY, emgLastX, emgHeight);
@@ -231,6 +231,7 @@ class GdiContext : IDisposable
             {
                 var brush = GetBrush(0x64000000 | (color & 0xFFFFFF));
                 g.FillPath(brush, fill);
+                fill.Dispose();
             });
 
             emgFill = new();
@@ -242,6 +243,7 @@ class GdiContext : IDisposable
         {
             var brush = GetPen(color, thickness, true);
             g.DrawPath(brush, stroke);
+            stroke.Dispose();
         });
 
         emgStroke = new();
@@ -381,6 +383,7 @@ class GdiContext : IDisposable
             {
                 // Clearing graphics under the lock makes a pending background draw skip its
                 // actions.
+                graphics?.Dispose();
                 graphics = null;
                 for (var i = 0; i < stimBrushes.Length; i++)
                 {

@@ -517,6 +517,7 @@ public class GdiGraph : GraphBaseControl
     protected override void Dispose(bool disposing)
     {
         base.Dispose(disposing);
+        CompositionTarget.Rendering -= OnRendering;
 
         if (context != null)
         {

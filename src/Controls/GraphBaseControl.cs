@@ -769,7 +769,8 @@ namespace ObnoTec.Controls
                 }
 
                 // Adding mode ends after one press and release whether or not a marker was
-                // reported.
+                // reported, and the span is cleared so a later release doesn't report it again.
+                markerStart = markerEnd = -1;
                 IsAddingMarker = false;
             }
         }

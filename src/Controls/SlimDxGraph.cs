@@ -557,6 +557,7 @@ public class SlimDxGraph : GraphBaseControl
     protected override void Dispose(bool disposing)
     {
         base.Dispose(disposing);
+        CompositionTarget.Rendering -= OnRendering;
 
         ReleaseSurface();
 
