@@ -100,7 +100,7 @@ public class GdiGraph : GraphBaseControl
         // Work/rest lines start below the marker header strip when headers are shown.
         float topPad = Convert.ToSingle((ShowMarkers && MarkerHeaders && Markers != null && Markers.Any() ? Constants.GraphsMarkerHeight : 0) + Constants.GraphsTopPadding);
         // Sample dots are drawn only when ScaleX is exactly 5.
-        bool twoSecondGap = ScaleX == 5;
+        bool dots = ScaleX == 5;
         double maxX = MaximumX;
         int stimSkip = StimSkip;
         // Converts TemplateThickness from value units to pixels; for example, 10 at height 300 and
@@ -130,10 +130,10 @@ public class GdiGraph : GraphBaseControl
         DrawLine(Template1, color1, color1, 0, templateThickness, false, false, false, ref drawnToEnd, graphPoints);
         DrawLine(Template2, color2, color2, 0, templateThickness, false, false, false, ref drawnToEnd, graphPoints);
 
-        DrawLine(Channel1, WorkColor1.ToArgb(), RestColor1.ToArgb(), colorReg, Constants.GraphLineThickness, fill, Channel1 != null, twoSecondGap, ref drawnToEnd, graphPoints);
-        DrawLine(Channel2, WorkColor2.ToArgb(), RestColor2.ToArgb(), colorReg, Constants.GraphLineThickness, fill, Channel1 == null, twoSecondGap, ref drawnToEnd, graphPoints);
-        DrawLine(Channel3, WorkColor3.ToArgb(), RestColor3.ToArgb(), colorReg, Constants.GraphLineThickness, fill, false, twoSecondGap, ref drawnToEnd, graphPoints);
-        DrawLine(Channel4, WorkColor4.ToArgb(), RestColor4.ToArgb(), colorReg, Constants.GraphLineThickness, fill, false, twoSecondGap, ref drawnToEnd, graphPoints);
+        DrawLine(Channel1, WorkColor1.ToArgb(), RestColor1.ToArgb(), colorReg, Constants.GraphLineThickness, fill, Channel1 != null, dots, ref drawnToEnd, graphPoints);
+        DrawLine(Channel2, WorkColor2.ToArgb(), RestColor2.ToArgb(), colorReg, Constants.GraphLineThickness, fill, Channel1 == null, dots, ref drawnToEnd, graphPoints);
+        DrawLine(Channel3, WorkColor3.ToArgb(), RestColor3.ToArgb(), colorReg, Constants.GraphLineThickness, fill, false, dots, ref drawnToEnd, graphPoints);
+        DrawLine(Channel4, WorkColor4.ToArgb(), RestColor4.ToArgb(), colorReg, Constants.GraphLineThickness, fill, false, dots, ref drawnToEnd, graphPoints);
 
         DrawWorkRestLines(WorkRestLines, topPad, ref drawnToEnd);
         DrawMarkers(Markers, markerFg, markerBg, markerStart, markerEnd);
@@ -171,26 +171,25 @@ public class GdiGraph : GraphBaseControl
             return;
         }
 
-        // Here py holds the width and px the height.
-        float py = Convert.ToSingle(ActualWidth);
-        float px = Convert.ToSingle(ActualHeight);
+        float width = Convert.ToSingle(ActualWidth);
+        float height = Convert.ToSingle(ActualHeight);
 
         // Pixels per time unit. y is flipped so that value 0 sits at the bottom edge.
-        float scaleX = Convert.ToSingle(py / ScaleX);
-        float scaleY = Convert.ToSingle(px / ScaleY);
+        float scaleX = Convert.ToSingle(width / ScaleX);
+        float scaleY = Convert.ToSingle(height / ScaleY);
         float offset = Convert.ToSingle(Offset);
 
         int firstIndex = SampleHelper.FindFirst(scaleX, offset, thickness, points);
 
         GraphPoint? current = HoverPoint;
-        int lastIndex = SampleHelper.FindLast(py, scaleX, offset, thickness, points);
+        int lastIndex = SampleHelper.FindLast(width, scaleX, offset, thickness, points);
         if (lastIndex != points.Count - 1)
         {
             drawnToEnd = false;
         }
 
         // The fill closes down to the bottom edge.
-        context.EmgSetup(filled, px, thickness);
+        context.EmgSetup(filled, height, thickness);
         int lastColor = 0;
         float ax = 0f;
         float bx = 0f;
@@ -209,8 +208,8 @@ public class GdiGraph : GraphBaseControl
 
             ax = scaleX * (Convert.ToSingle(pa.Time) - offset);
             bx = scaleX * (Convert.ToSingle(pb.Time) - offset);
-            ay = px - scaleY * Convert.ToSingle(pa.Value);
-            by = px - scaleY * Convert.ToSingle(pb.Value);
+            ay = height - scaleY * Convert.ToSingle(pa.Value);
+            by = height - scaleY * Convert.ToSingle(pb.Value);
 
             // A start sample marked continuous flushes the current run and draws no segment, which
             // leaves a gap.
@@ -274,9 +273,9 @@ public class GdiGraph : GraphBaseControl
         // example, width 600 and ScaleX 600 gives 0.5 px.
         float thickness = Convert.ToSingle(Math.Min(2, 0.5 * ActualWidth / ScaleX));
         float offset = thickness * 0.5f;
-        float py = Convert.ToSingle(ActualWidth) + thickness;
-        float px = Convert.ToSingle(ActualHeight);
-        float scaleX = Convert.ToSingle(py / ScaleX);
+        float width = Convert.ToSingle(ActualWidth) + thickness;
+        float height = Convert.ToSingle(ActualHeight);
+        float scaleX = Convert.ToSingle(width / ScaleX);
         float xOffset = Convert.ToSingle(Offset);
         int workColor = unchecked((int)0xFF000000);
 
@@ -285,7 +284,7 @@ public class GdiGraph : GraphBaseControl
             var x = ((float)point.Time - xOffset) * scaleX;
 
             // Points are taken in time order, and the first one past the right edge ends the loop.
-            if (x > py)
+            if (x > width)
             {
                 drawnToEnd = false;
                 break;
@@ -295,7 +294,7 @@ public class GdiGraph : GraphBaseControl
             // from y to the bottom.
             if (x > -thickness)
             {
-                context.FillRectangle(workColor, x - offset, y, thickness, px - y + 1);
+                context.FillRectangle(workColor, x - offset, y, thickness, height - y + 1);
             }
         }
     }
