@@ -241,8 +241,8 @@ class GdiContext : IDisposable
         var thickness = emgThickness;
         actions.Add(g =>
         {
-            var brush = GetPen(color, thickness, true);
-            g.DrawPath(brush, stroke);
+            var pen = GetPen(color, thickness, true);
+            g.DrawPath(pen, stroke);
             stroke.Dispose();
         });
 
