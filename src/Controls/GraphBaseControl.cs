@@ -7,6 +7,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.ComponentModel;
 using System.Windows.Data;
+using ObnoTec.Controls.Graphs;
 using ObnoTec.Models;
 
 namespace ObnoTec.Controls
@@ -697,12 +698,11 @@ namespace ObnoTec.Controls
             // pixels per second, so time t lands at (t - Offset) * 80.
             double multiplier = ActualWidth / ScaleX;
             double offset = Offset;
-            Point newStart = point;
 
             // The press point becomes the drag anchor that InvokeMouseMove measures each move
             // against and then advances.
-            start = newStart;
-            InvokeDraw(newStart, DrawStartedEvent);
+            start = point;
+            InvokeDraw(point, DrawStartedEvent);
             InvokeDraw(start, DrawEvent);
             // Capturing the mouse routes moves and the release here even when the pointer leaves
             // the control, which keeps the drag and the marker span going.
@@ -714,12 +714,12 @@ namespace ObnoTec.Controls
             {
                 // Both ends start at the press time, so a click without movement leaves a
                 // zero-width span that InvokeMouseUp skips.
-                markerStart = markerEnd = (float)(newStart.X / multiplier + offset);
+                markerStart = markerEnd = (float)(point.X / multiplier + offset);
                 changed = true;
             }
 
             // Only the top 20 pixels count as the marker header strip for hit testing.
-            if (newStart.Y < 20 && Markers != null)
+            if (point.Y < Constants.GraphsMarkerHeight && Markers != null)
             {
                 IList<GraphMarker> markers = Markers;
 
@@ -732,7 +732,7 @@ namespace ObnoTec.Controls
                     double endX = (marker.EndTime.TotalSeconds - offset) * multiplier;
 
                     // A 5-pixel margin on each side keeps very narrow markers clickable.
-                    if (newStart.X > startX - 5 && newStart.X < endX + 5)
+                    if (point.X > startX - 5 && point.X < endX + 5)
                     {
                         RaiseEvent(new MarkerEventArgs(marker, MarkerClickedEvent));
                         break;
@@ -747,8 +747,7 @@ namespace ObnoTec.Controls
             // while this control still holds the capture.
             ReleaseMouseCapture();
 
-            Point diff = point;
-            InvokeDraw(diff, DrawEndedEvent);
+            InvokeDraw(point, DrawEndedEvent);
             IsScrolling = false;
 
             // markerStart and markerEnd are -1 until a marker drag begins, so this only runs after
@@ -779,11 +778,10 @@ namespace ObnoTec.Controls
         {
             if (IsMouseCaptured)
             {
-                Point newEnd = point;
                 double multiplier = ActualWidth / ScaleX;
                 // Anchor minus current point, so dragging left gives a positive X and moves the
                 // view forward in time.
-                Vector diff = start - newEnd;
+                Vector diff = start - point;
                 double newOffset = Offset;
 
                 // While adding a marker the drag stretches the span and the view does not scroll.
@@ -791,7 +789,7 @@ namespace ObnoTec.Controls
                 {
                     // Uses the same pixel-to-seconds mapping as the press so both marker ends
                     // share one time base.
-                    markerEnd = (float)(newEnd.X / multiplier + Offset);
+                    markerEnd = (float)(point.X / multiplier + Offset);
                     changed = true;
                 }
                 else if (IsScrollingEnabled)
@@ -823,7 +821,6 @@ namespace ObnoTec.Controls
             }
             else
             {
-                Point cursor = point;
                 int foundIndex = -1;
                 double shortestDistance = 0.0;
                 // This is a squared distance, so a point counts as under the cursor only when it
@@ -835,8 +832,8 @@ namespace ObnoTec.Controls
                 for (int i = 0; i < graphPoints.Count; i++)
                 {
                     GraphPoint graphPoint = graphPoints[i];
-                    double distanceX = graphPoint.X - cursor.X;
-                    double distanceY = graphPoint.Y - cursor.Y;
+                    double distanceX = graphPoint.X - point.X;
+                    double distanceY = graphPoint.Y - point.Y;
                     double distance = distanceX * distanceX + distanceY * distanceY;
 
                     if (distance < acceptableDistance)
